@@ -12,6 +12,47 @@ namespace かんたん地積測量図ver1_08
 {
     public partial class MainForms : Form
     {
+        #region フィールドと初期化
+
+        /// <summary>縮尺（1メートルあたりのピクセル数）</summary>
+        private double scale = 20;
+        /// <summary>共通の文字サイズ</summary>
+        private float fontSize = 9f;
+        /// <summary>用紙サイズ（A4横、96dpi）</summary>
+        private Size paperSizePixels = new Size(1123, 794);
+        /// <summary>図面枠を表示するか</summary>
+        private bool showLayoutFrame = true;
+        /// <summary>キャンバス上の全オブジェクト（後ろほど手前）</summary>
+        private List<ILayerObject> canvasObjects = new List<ILayerObject>();
+        /// <summary>現在の操作モード</summary>
+        private EditMode currentMode = EditMode.SelectEdit;
+        /// <summary>選択中のオブジェクト</summary>
+        private ILayerObject selectedObject;
+
+        public MainForms()
+        {
+            InitializeComponent();
+            canvas.Size = paperSizePixels;
+        }
+
+        private void canvas_Paint(object sender, PaintEventArgs e)
+        {
+            DrawAllCanvasObjects(e.Graphics, false);
+        }
+
+        private void chkShowGrid_CheckedChanged(object sender, EventArgs e)
+        {
+            canvas.Invalidate();
+        }
+
+        private void chkShowFrame_CheckedChanged(object sender, EventArgs e)
+        {
+            showLayoutFrame = chkShowFrame.Checked;
+            canvas.Invalidate();
+        }
+
+        #endregion
+
         #region 各オブジェクトの描画内部コード
 
         /// <summary>
@@ -579,6 +620,99 @@ namespace かんたん地積測量図ver1_08
                 RenderObject(g, obj, selected);
             }
         }
+        #endregion
+
+        #region 塗りつぶし・多角形関連の内部関数
+
+        /// <summary>
+        /// オブジェクトが表示対象かどうかを返す
+        /// </summary>
+        private bool IsObjectVisible(ILayerObject obj)
+        {
+            return obj.IsVisible;
+        }
+
+        /// <summary>
+        /// オブジェクトのグループID（未選択やグループなしは -1）を返す
+        /// </summary>
+        private int GetGroupIdOfObject(ILayerObject obj)
+        {
+            return obj == null ? -1 : obj.GroupId;
+        }
+
+        /// <summary>
+        /// 塗りつぶしの種類・色・不透明度からブラシを作る
+        /// </summary>
+        private Brush CreateBrush(FillPattern pattern, Color color, double opacity)
+        {
+            Color c = Color.FromArgb((int)(color.A * Math.Max(0.0, Math.Min(1.0, opacity))), color);
+            if (pattern == FillPattern.Hatch) return new HatchBrush(HatchStyle.ForwardDiagonal, c, Color.Transparent);
+            if (pattern == FillPattern.Cross) return new HatchBrush(HatchStyle.Cross, c, Color.Transparent);
+            return new SolidBrush(c);
+        }
+
+        /// <summary>
+        /// 線を端点でつないでできる閉じた多角形をすべて返す（各線は1つの多角形にだけ使う）
+        /// </summary>
+        private List<PolyInfo> BuildAllPolygons(List<CustomLine> lines)
+        {
+            var polys = new List<PolyInfo>();
+            var used = new bool[lines.Count];
+            for (int i = 0; i < lines.Count; i++)
+            {
+                if (used[i]) continue;
+                used[i] = true;
+                var loop = new List<int> { i };
+                var points = new List<PointD> { lines[i].Start, lines[i].End };
+                if (!FindClosedLoop(lines, used, loop, points))
+                {
+                    used[i] = false;
+                    continue;
+                }
+                loop.Sort();
+                CustomLine fillLine = loop.Select(k => lines[k]).FirstOrDefault(l => l.FillPattern != FillPattern.None) ?? lines[loop[0]];
+                polys.Add(new PolyInfo
+                {
+                    Points = points.Take(points.Count - 1).Select(p => new PointF((float)p.X, (float)p.Y)).ToArray(),
+                    FillLine = fillLine
+                });
+            }
+            return polys;
+        }
+
+        /// <summary>
+        /// 未使用の線をたどって points の最初の点へ戻る道を深さ優先で探す
+        /// </summary>
+        private bool FindClosedLoop(List<CustomLine> lines, bool[] used, List<int> loop, List<PointD> points)
+        {
+            PointD current = points[points.Count - 1];
+            if (loop.Count >= 3 && IsSameVertex(current, points[0])) return true;
+            for (int j = 0; j < lines.Count; j++)
+            {
+                if (used[j]) continue;
+                PointD next = IsSameVertex(lines[j].Start, current) ? lines[j].End
+                    : IsSameVertex(lines[j].End, current) ? lines[j].Start : null;
+                if (next == null) continue;
+                used[j] = true;
+                loop.Add(j);
+                points.Add(next);
+                if (FindClosedLoop(lines, used, loop, points)) return true;
+                used[j] = false;
+                loop.RemoveAt(loop.Count - 1);
+                points.RemoveAt(points.Count - 1);
+            }
+            return false;
+        }
+
+        /// <summary>
+        /// 5ピクセル未満の端点を同じ頂点とみなす
+        /// </summary>
+        private static bool IsSameVertex(PointD a, PointD b)
+        {
+            double dx = a.X - b.X, dy = a.Y - b.Y;
+            return dx * dx + dy * dy < 25.0;
+        }
+
         #endregion
     }
 }
