@@ -19,6 +19,8 @@ namespace かんたん地積測量図ver1_08
             X = x;
             Y = y;
         }
+
+        public override string ToString() => X + ", " + Y;
     }
 
     /// <summary>
@@ -43,7 +45,7 @@ namespace かんたん地積測量図ver1_08
     /// <summary>
     /// キャンバスの操作モード
     /// </summary>
-    public enum EditMode { SelectEdit }
+    public enum EditMode { SelectEdit, DrawLine, DrawEllipse, DrawSlope, PlaceBoundaryMark, PlaceText, PlaceImage }
 
     /// <summary>
     /// 線（境界線・寸法線など）。閉じた線の組は FillPattern などで塗りつぶされる

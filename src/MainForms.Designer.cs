@@ -29,10 +29,12 @@ namespace かんたん地積測量図ver1_08
         private void InitializeComponent()
         {
             this.panelTools = new System.Windows.Forms.FlowLayoutPanel();
+            this.cmbMode = new System.Windows.Forms.ComboBox();
             this.chkShowGrid = new System.Windows.Forms.CheckBox();
             this.chkShowFrame = new System.Windows.Forms.CheckBox();
             this.panelCanvas = new System.Windows.Forms.Panel();
             this.canvas = new System.Windows.Forms.PictureBox();
+            this.propertyGrid = new System.Windows.Forms.PropertyGrid();
             this.panelTools.SuspendLayout();
             this.panelCanvas.SuspendLayout();
             ((System.ComponentModel.ISupportInitialize)(this.canvas)).BeginInit();
@@ -40,6 +42,7 @@ namespace かんたん地積測量図ver1_08
             // 
             // panelTools
             // 
+            this.panelTools.Controls.Add(this.cmbMode);
             this.panelTools.Controls.Add(this.chkShowGrid);
             this.panelTools.Controls.Add(this.chkShowFrame);
             this.panelTools.Dock = System.Windows.Forms.DockStyle.Top;
@@ -47,6 +50,22 @@ namespace かんたん地積測量図ver1_08
             this.panelTools.Name = "panelTools";
             this.panelTools.Size = new System.Drawing.Size(1184, 32);
             this.panelTools.TabIndex = 0;
+            // 
+            // cmbMode
+            // 
+            this.cmbMode.DropDownStyle = System.Windows.Forms.ComboBoxStyle.DropDownList;
+            this.cmbMode.Items.AddRange(new object[] {
+            "選択",
+            "線",
+            "円",
+            "法面記号",
+            "境界標",
+            "文字",
+            "画像"});
+            this.cmbMode.Name = "cmbMode";
+            this.cmbMode.Size = new System.Drawing.Size(100, 20);
+            this.cmbMode.TabIndex = 0;
+            this.cmbMode.SelectedIndexChanged += new System.EventHandler(this.cmbMode_SelectedIndexChanged);
             // 
             // chkShowGrid
             // 
@@ -87,6 +106,17 @@ namespace かんたん地積測量図ver1_08
             this.canvas.TabIndex = 0;
             this.canvas.TabStop = false;
             this.canvas.Paint += new System.Windows.Forms.PaintEventHandler(this.canvas_Paint);
+            this.canvas.MouseDown += new System.Windows.Forms.MouseEventHandler(this.canvas_MouseDown);
+            this.canvas.MouseUp += new System.Windows.Forms.MouseEventHandler(this.canvas_MouseUp);
+            // 
+            // propertyGrid
+            // 
+            this.propertyGrid.Dock = System.Windows.Forms.DockStyle.Right;
+            this.propertyGrid.Location = new System.Drawing.Point(904, 32);
+            this.propertyGrid.Name = "propertyGrid";
+            this.propertyGrid.Size = new System.Drawing.Size(280, 729);
+            this.propertyGrid.TabIndex = 4;
+            this.propertyGrid.PropertyValueChanged += new System.Windows.Forms.PropertyValueChangedEventHandler(this.propertyGrid_PropertyValueChanged);
             // 
             // MainForms
             // 
@@ -94,6 +124,7 @@ namespace かんたん地積測量図ver1_08
             this.AutoScaleMode = System.Windows.Forms.AutoScaleMode.Font;
             this.ClientSize = new System.Drawing.Size(1184, 761);
             this.Controls.Add(this.panelCanvas);
+            this.Controls.Add(this.propertyGrid);
             this.Controls.Add(this.panelTools);
             this.Name = "MainForms";
             this.Text = "地積測量図";
@@ -108,9 +139,11 @@ namespace かんたん地積測量図ver1_08
         #endregion
 
         private System.Windows.Forms.FlowLayoutPanel panelTools;
+        private System.Windows.Forms.ComboBox cmbMode;
         private System.Windows.Forms.CheckBox chkShowGrid;
         private System.Windows.Forms.CheckBox chkShowFrame;
         private System.Windows.Forms.Panel panelCanvas;
         private System.Windows.Forms.PictureBox canvas;
+        private System.Windows.Forms.PropertyGrid propertyGrid;
     }
 }

@@ -33,6 +33,7 @@ namespace かんたん地積測量図ver1_08
         {
             InitializeComponent();
             canvas.Size = paperSizePixels;
+            cmbMode.SelectedIndex = 0;
         }
 
         private void canvas_Paint(object sender, PaintEventArgs e)
@@ -49,6 +50,144 @@ namespace かんたん地積測量図ver1_08
         {
             showLayoutFrame = chkShowFrame.Checked;
             canvas.Invalidate();
+        }
+
+        #endregion
+
+        #region キャンバスのマウス操作
+
+        /// <summary>マウスボタンを押した点（キャンバス座標）</summary>
+        private PointD dragStart;
+
+        private void cmbMode_SelectedIndexChanged(object sender, EventArgs e)
+        {
+            currentMode = (EditMode)cmbMode.SelectedIndex;
+            canvas.Invalidate();
+        }
+
+        private void canvas_MouseDown(object sender, MouseEventArgs e)
+        {
+            dragStart = new PointD(e.X, e.Y);
+            if (currentMode == EditMode.SelectEdit) SelectObject(HitTestObject(dragStart));
+        }
+
+        /// <summary>
+        /// ドラッグの終点またはクリックした点に、現在のモードのオブジェクトを作る
+        /// </summary>
+        private void canvas_MouseUp(object sender, MouseEventArgs e)
+        {
+            if (dragStart == null) return;
+            PointD start = dragStart;
+            PointD end = new PointD(e.X, e.Y);
+            dragStart = null;
+            switch (currentMode)
+            {
+                case EditMode.DrawLine:
+                    AddCanvasObject(new CustomLine { Start = start, End = end });
+                    break;
+                case EditMode.DrawSlope:
+                    AddCanvasObject(new CustomSlope { Start = start, End = end });
+                    break;
+                case EditMode.DrawEllipse:
+                    AddCanvasObject(new CustomEllipse
+                    {
+                        Pos = new PointD((start.X + end.X) / 2, (start.Y + end.Y) / 2),
+                        Width = Math.Abs(end.X - start.X),
+                        Height = Math.Abs(end.Y - start.Y)
+                    });
+                    break;
+                case EditMode.PlaceBoundaryMark:
+                    AddCanvasObject(new CustomBoundaryMark { Pos = end, Size = 6 });
+                    break;
+                case EditMode.PlaceText:
+                    AddCanvasObject(new CustomText { Pos = end, Text = "テキスト" });
+                    break;
+                case EditMode.PlaceImage:
+                    using (OpenFileDialog dlg = new OpenFileDialog { Filter = "画像ファイル|*.png;*.jpg;*.jpeg;*.bmp;*.gif" })
+                    {
+                        if (dlg.ShowDialog(this) == DialogResult.OK) PlaceImage(dlg.FileName, end);
+                    }
+                    break;
+            }
+        }
+
+        /// <summary>
+        /// 画像ファイルを元の画素数の大きさで、center を中心に置く
+        /// </summary>
+        private void PlaceImage(string fileName, PointD center)
+        {
+            Image image = Image.FromFile(fileName);
+            AddCanvasObject(new CustomImage { Pos = center, Width = image.Width, Height = image.Height, Img = image });
+        }
+
+        /// <summary>
+        /// オブジェクトを最前面に追加して選択する
+        /// </summary>
+        private void AddCanvasObject(ILayerObject obj)
+        {
+            canvasObjects.Add(obj);
+            SelectObject(obj);
+        }
+
+        /// <summary>
+        /// オブジェクトを選択してプロパティグリッドに表示し、再描画する
+        /// </summary>
+        private void SelectObject(ILayerObject obj)
+        {
+            selectedObject = obj;
+            propertyGrid.SelectedObject = obj;
+            canvas.Invalidate();
+        }
+
+        private void propertyGrid_PropertyValueChanged(object s, PropertyValueChangedEventArgs e)
+        {
+            canvas.Invalidate();
+        }
+
+        /// <summary>
+        /// 点の下にある表示中のオブジェクトのうち最前面のもの（なければ null）を返す
+        /// </summary>
+        private ILayerObject HitTestObject(PointD p)
+        {
+            for (int i = canvasObjects.Count - 1; i >= 0; i--)
+            {
+                ILayerObject obj = canvasObjects[i];
+                if (IsObjectVisible(obj) && IsHit(obj, p)) return obj;
+            }
+            return null;
+        }
+
+        private bool IsHit(ILayerObject obj, PointD p)
+        {
+            switch (obj)
+            {
+                case CustomLine line: return DistanceToSegment(p, line.Start, line.End) <= 5;
+                case CustomSlope slope: return DistanceToSegment(p, slope.Start, slope.End) <= 5;
+                case CustomEllipse ellipse: return IsInTurnedBox(p, ellipse.Pos, ellipse.Angle, ellipse.Width, ellipse.Height);
+                case CustomImage img: return IsInTurnedBox(p, img.Pos, img.Angle, img.Width, img.Height);
+                case CustomText text: return IsInTurnedBox(p, text.Pos, text.Angle, text.HitWidth, text.HitHeight);
+                case CustomBoundaryMark mark: return Math.Sqrt(Math.Pow(p.X - mark.Pos.X, 2) + Math.Pow(p.Y - mark.Pos.Y, 2)) <= mark.Size;
+                case SanshaTableObject table:
+                    return p.X >= table.Pos.X && p.X <= table.Pos.X + table.Width && p.Y >= table.Pos.Y && p.Y <= table.Pos.Y + table.Height;
+            }
+            return false;
+        }
+
+        /// <summary>
+        /// pos を中心に angle 度回した width x height の箱の中に点があるか
+        /// </summary>
+        private static bool IsInTurnedBox(PointD p, PointD pos, double angle, double width, double height)
+        {
+            PointD local = CustomEllipse.RotateAbout(new PointD(0, 0), -angle, p.X - pos.X, p.Y - pos.Y);
+            return Math.Abs(local.X) <= width / 2 && Math.Abs(local.Y) <= height / 2;
+        }
+
+        private static double DistanceToSegment(PointD p, PointD a, PointD b)
+        {
+            double dx = b.X - a.X, dy = b.Y - a.Y;
+            double lenSq = dx * dx + dy * dy;
+            double t = lenSq > 0 ? Math.Max(0, Math.Min(1, ((p.X - a.X) * dx + (p.Y - a.Y) * dy) / lenSq)) : 0;
+            return Math.Sqrt(Math.Pow(p.X - a.X - t * dx, 2) + Math.Pow(p.Y - a.Y - t * dy, 2));
         }
 
         #endregion

@@ -27,6 +27,30 @@ namespace SurveyMap.Tests
             return bmp;
         }
 
+        /// <summary>
+        /// Picks the mode in the mode box, then presses the mouse at (x1, y1) and lets go at (x2, y2).
+        /// </summary>
+        public static void Drag(MainForms form, EditMode mode, int x1, int y1, int x2, int y2)
+        {
+            Field<ComboBox>(form, "cmbMode").SelectedIndex = (int)mode;
+            Call(form, "canvas_MouseDown", null, new MouseEventArgs(MouseButtons.Left, 1, x1, y1, 0));
+            Call(form, "canvas_MouseUp", null, new MouseEventArgs(MouseButtons.Left, 1, x2, y2, 0));
+        }
+
+        /// <summary>
+        /// Whether a dark pixel lies within 3 pixels of (x, y).
+        /// </summary>
+        public static bool HasInkNear(Bitmap bmp, int x, int y)
+        {
+            for (int i = x - 3; i <= x + 3; i++)
+                for (int j = y - 3; j <= y + 3; j++)
+                {
+                    Color c = bmp.GetPixel(i, j);
+                    if (c.R + c.G + c.B < 300) return true;
+                }
+            return false;
+        }
+
         public static CustomLine Line(double x1, double y1, double x2, double y2) =>
             new CustomLine { Start = new PointD(x1, y1), End = new PointD(x2, y2) };
     }
