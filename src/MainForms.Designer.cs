@@ -32,6 +32,7 @@ namespace かんたん地積測量図ver1_08
             this.cmbMode = new System.Windows.Forms.ComboBox();
             this.chkShowGrid = new System.Windows.Forms.CheckBox();
             this.chkShowFrame = new System.Windows.Forms.CheckBox();
+            this.btnSansha = new System.Windows.Forms.Button();
             this.panelCanvas = new System.Windows.Forms.Panel();
             this.canvas = new System.Windows.Forms.PictureBox();
             this.propertyGrid = new System.Windows.Forms.PropertyGrid();
@@ -45,6 +46,7 @@ namespace かんたん地積測量図ver1_08
             this.panelTools.Controls.Add(this.cmbMode);
             this.panelTools.Controls.Add(this.chkShowGrid);
             this.panelTools.Controls.Add(this.chkShowFrame);
+            this.panelTools.Controls.Add(this.btnSansha);
             this.panelTools.Dock = System.Windows.Forms.DockStyle.Top;
             this.panelTools.Location = new System.Drawing.Point(0, 0);
             this.panelTools.Name = "panelTools";
@@ -86,6 +88,15 @@ namespace かんたん地積測量図ver1_08
             this.chkShowFrame.Text = "図面枠";
             this.chkShowFrame.UseVisualStyleBackColor = true;
             this.chkShowFrame.CheckedChanged += new System.EventHandler(this.chkShowFrame_CheckedChanged);
+            // 
+            // btnSansha
+            // 
+            this.btnSansha.AutoSize = true;
+            this.btnSansha.Name = "btnSansha";
+            this.btnSansha.TabIndex = 3;
+            this.btnSansha.Text = "求積表";
+            this.btnSansha.UseVisualStyleBackColor = true;
+            this.btnSansha.Click += new System.EventHandler(this.btnSansha_Click);
             // 
             // panelCanvas
             // 
@@ -142,6 +153,7 @@ namespace かんたん地積測量図ver1_08
         private System.Windows.Forms.ComboBox cmbMode;
         private System.Windows.Forms.CheckBox chkShowGrid;
         private System.Windows.Forms.CheckBox chkShowFrame;
+        private System.Windows.Forms.Button btnSansha;
         private System.Windows.Forms.Panel panelCanvas;
         private System.Windows.Forms.PictureBox canvas;
         private System.Windows.Forms.PropertyGrid propertyGrid;

@@ -192,6 +192,100 @@ namespace かんたん地積測量図ver1_08
 
         #endregion
 
+        #region 求積表
+
+        /// <summary>
+        /// 選択中のオブジェクトのグループ（なければグループなしの線）の閉じた区画を三角形に分け、
+        /// 三角形ごとの番号ラベルと求積表を追加する
+        /// </summary>
+        private void btnSansha_Click(object sender, EventArgs e)
+        {
+            int groupId = GetGroupIdOfObject(selectedObject);
+            List<PolyInfo> polys = BuildAllPolygons(canvasObjects.OfType<CustomLine>().Where(l => l.GroupId == groupId).ToList());
+            if (polys.Count == 0)
+            {
+                MessageBox.Show(this, "閉じた区画がありません", "求積表");
+                return;
+            }
+
+            var table = new SanshaTableObject { GroupId = groupId, Width = 300 };
+            double totalArea = 0;
+            foreach (PolyInfo poly in polys)
+            {
+                foreach (PointF[] tri in SplitIntoTriangles(poly.Points))
+                {
+                    // 底辺は最も長い辺、高さは 2 x 面積 / 底辺（メートル、平方メートル）
+                    double baseLength = Math.Max(Distance(tri[0], tri[1]), Math.Max(Distance(tri[1], tri[2]), Distance(tri[2], tri[0]))) / scale;
+                    double area = Math.Abs(Cross(tri[0], tri[1], tri[2])) / 2 / (scale * scale);
+                    totalArea += area;
+                    string number = (table.Rows.Count + 1).ToString();
+                    table.Rows.Add(new[] { number, baseLength.ToString("F2"), (2 * area / baseLength).ToString("F2"), area.ToString("F2") });
+                    canvasObjects.Add(new CustomText
+                    {
+                        Pos = new PointD((tri[0].X + tri[1].X + tri[2].X) / 3.0, (tri[0].Y + tri[1].Y + tri[2].Y) / 3.0),
+                        Text = number,
+                        IsSanshaDimension = true,
+                        GroupId = groupId
+                    });
+                }
+            }
+            table.TotalAreaText = totalArea.ToString("F2");
+            table.Height = 52 + 24 * table.Rows.Count + 24;
+            // 図面枠（余白30）の内側の右上に置く
+            table.Pos = new PointD(paperSizePixels.Width - 40 - table.Width, 40);
+            canvasObjects.Add(table);
+            canvas.Invalidate();
+        }
+
+        /// <summary>
+        /// 多角形を内側に収まる三角形に分ける（耳刈り取り法）
+        /// </summary>
+        private static List<PointF[]> SplitIntoTriangles(PointF[] polygon)
+        {
+            var triangles = new List<PointF[]>();
+            var rest = new List<PointF>(polygon);
+            double orientation = 0;
+            for (int i = 0; i < rest.Count; i++)
+                orientation += Cross(PointF.Empty, rest[i], rest[(i + 1) % rest.Count]);
+
+            while (rest.Count >= 3)
+            {
+                int ear = -1;
+                for (int i = 0; i < rest.Count && ear < 0; i++)
+                {
+                    PointF a = rest[(i + rest.Count - 1) % rest.Count], b = rest[i], c = rest[(i + 1) % rest.Count];
+                    if (Cross(a, b, c) * orientation > 0 && !rest.Any(p => p != a && p != b && p != c && IsInTriangle(p, a, b, c)))
+                        ear = i;
+                }
+                // 一直線に並んだ頂点だけが残ったときは終わる
+                if (ear < 0) break;
+                triangles.Add(new[] { rest[(ear + rest.Count - 1) % rest.Count], rest[ear], rest[(ear + 1) % rest.Count] });
+                rest.RemoveAt(ear);
+            }
+            return triangles;
+        }
+
+        private static double Cross(PointF a, PointF b, PointF c)
+        {
+            return (double)(b.X - a.X) * (c.Y - a.Y) - (double)(b.Y - a.Y) * (c.X - a.X);
+        }
+
+        /// <summary>
+        /// 点が三角形の内側または辺の上にあるか
+        /// </summary>
+        private static bool IsInTriangle(PointF p, PointF a, PointF b, PointF c)
+        {
+            double d1 = Cross(a, b, p), d2 = Cross(b, c, p), d3 = Cross(c, a, p);
+            return !((d1 < 0 || d2 < 0 || d3 < 0) && (d1 > 0 || d2 > 0 || d3 > 0));
+        }
+
+        private static double Distance(PointF a, PointF b)
+        {
+            return Math.Sqrt(Math.Pow(a.X - b.X, 2) + Math.Pow(a.Y - b.Y, 2));
+        }
+
+        #endregion
+
         #region 各オブジェクトの描画内部コード
 
         /// <summary>
