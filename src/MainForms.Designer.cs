@@ -33,6 +33,7 @@ namespace かんたん地積測量図ver1_08
             this.chkShowGrid = new System.Windows.Forms.CheckBox();
             this.chkShowFrame = new System.Windows.Forms.CheckBox();
             this.btnSansha = new System.Windows.Forms.Button();
+            this.btnExport = new System.Windows.Forms.Button();
             this.panelCanvas = new System.Windows.Forms.Panel();
             this.canvas = new System.Windows.Forms.PictureBox();
             this.propertyGrid = new System.Windows.Forms.PropertyGrid();
@@ -47,6 +48,7 @@ namespace かんたん地積測量図ver1_08
             this.panelTools.Controls.Add(this.chkShowGrid);
             this.panelTools.Controls.Add(this.chkShowFrame);
             this.panelTools.Controls.Add(this.btnSansha);
+            this.panelTools.Controls.Add(this.btnExport);
             this.panelTools.Dock = System.Windows.Forms.DockStyle.Top;
             this.panelTools.Location = new System.Drawing.Point(0, 0);
             this.panelTools.Name = "panelTools";
@@ -97,6 +99,15 @@ namespace かんたん地積測量図ver1_08
             this.btnSansha.Text = "求積表";
             this.btnSansha.UseVisualStyleBackColor = true;
             this.btnSansha.Click += new System.EventHandler(this.btnSansha_Click);
+            // 
+            // btnExport
+            // 
+            this.btnExport.AutoSize = true;
+            this.btnExport.Name = "btnExport";
+            this.btnExport.TabIndex = 4;
+            this.btnExport.Text = "画像出力";
+            this.btnExport.UseVisualStyleBackColor = true;
+            this.btnExport.Click += new System.EventHandler(this.btnExport_Click);
             // 
             // panelCanvas
             // 
@@ -154,6 +165,7 @@ namespace かんたん地積測量図ver1_08
         private System.Windows.Forms.CheckBox chkShowGrid;
         private System.Windows.Forms.CheckBox chkShowFrame;
         private System.Windows.Forms.Button btnSansha;
+        private System.Windows.Forms.Button btnExport;
         private System.Windows.Forms.Panel panelCanvas;
         private System.Windows.Forms.PictureBox canvas;
         private System.Windows.Forms.PropertyGrid propertyGrid;

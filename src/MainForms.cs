@@ -286,6 +286,32 @@ namespace かんたん地積測量図ver1_08
 
         #endregion
 
+        #region 画像出力
+
+        private void btnExport_Click(object sender, EventArgs e)
+        {
+            using (SaveFileDialog dlg = new SaveFileDialog { Filter = "PNG画像|*.png", DefaultExt = "png" })
+            {
+                if (dlg.ShowDialog(this) == DialogResult.OK) ExportImage(dlg.FileName);
+            }
+        }
+
+        /// <summary>
+        /// 用紙を出力モードで描画してPNGで保存する（グループのオブジェクトを選択中ならそのグループだけ）
+        /// </summary>
+        private void ExportImage(string fileName)
+        {
+            using (Bitmap bmp = new Bitmap(paperSizePixels.Width, paperSizePixels.Height))
+            using (Graphics g = Graphics.FromImage(bmp))
+            {
+                g.Clear(Color.White);
+                DrawAllCanvasObjects(g, true, GetGroupIdOfObject(selectedObject));
+                bmp.Save(fileName, ImageFormat.Png);
+            }
+        }
+
+        #endregion
+
         #region 各オブジェクトの描画内部コード
 
         /// <summary>
