@@ -166,7 +166,7 @@ namespace かんたん地積測量図ver1_08
                 case CustomEllipse ellipse: return IsInTurnedBox(p, ellipse.Pos, ellipse.Angle, ellipse.Width, ellipse.Height);
                 case CustomImage img: return IsInTurnedBox(p, img.Pos, img.Angle, img.Width, img.Height);
                 case CustomText text: return IsInTurnedBox(p, text.Pos, text.Angle, text.HitWidth, text.HitHeight);
-                case CustomBoundaryMark mark: return Math.Sqrt(Math.Pow(p.X - mark.Pos.X, 2) + Math.Pow(p.Y - mark.Pos.Y, 2)) <= mark.Size;
+                case CustomBoundaryMark mark: return DistanceToSegment(p, mark.Pos, mark.Pos) <= mark.Size;
                 case SanshaTableObject table:
                     return p.X >= table.Pos.X && p.X <= table.Pos.X + table.Width && p.Y >= table.Pos.Y && p.Y <= table.Pos.Y + table.Height;
             }
