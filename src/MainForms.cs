@@ -705,33 +705,38 @@ namespace かんたん地積測量図ver1_08
                 g.FillRectangle(Brushes.White, drawX, drawY, tableW, (float)table.Height);
                 g.DrawRectangle(Pens.Black, drawX, drawY, tableW, (float)table.Height);
 
-                g.DrawString("求積表", new Font("MS UI Gothic", fontSize + 1, FontStyle.Bold), Brushes.Black, drawX + 10, drawY + 6);
-
-                g.DrawLine(Pens.Black, drawX, drawY + 24, drawX + tableW, drawY + 24);
-                g.DrawString("地番 / 番号", new Font("MS UI Gothic", fontSize), Brushes.Black, drawX + 10, drawY + 30);
-                g.DrawString("底辺(m)", new Font("MS UI Gothic", fontSize), Brushes.Black, drawX + 95, drawY + 30);
-                g.DrawString("高さ(m)", new Font("MS UI Gothic", fontSize), Brushes.Black, drawX + 155, drawY + 30);
-                g.DrawString("面積(㎡)", new Font("MS UI Gothic", fontSize), Brushes.Black, drawX + 215, drawY + 30);
-
-                g.DrawLine(Pens.Black, drawX, drawY + 46, drawX + tableW, drawY + 46);
-
-                float rowY = drawY + 52;
-                // Each row must have at least four entries, since indexes 0 to 3 are read; Height
-                // is not derived from the row count, so many rows can run past the border.
-                foreach (var r in table.Rows)
+                using (Font titleFont = new Font("MS UI Gothic", fontSize + 1, FontStyle.Bold))
+                using (Font font = new Font("MS UI Gothic", fontSize))
+                using (Font boldFont = new Font("MS UI Gothic", fontSize, FontStyle.Bold))
                 {
-                    g.DrawString(r[0], new Font("MS UI Gothic", fontSize), Brushes.Black, drawX + 15, rowY);
-                    g.DrawString(r[1], new Font("MS UI Gothic", fontSize), Brushes.Black, drawX + 95, rowY);
-                    g.DrawString(r[2], new Font("MS UI Gothic", fontSize), Brushes.Black, drawX + 155, rowY);
-                    g.DrawString(r[3], new Font("MS UI Gothic", fontSize), Brushes.Black, drawX + 215, rowY);
-                    rowY += 24f;
-                }
+                    g.DrawString("求積表", titleFont, Brushes.Black, drawX + 10, drawY + 6);
 
-                // The total is written just below the rule that closes the last row; with no rows
-                // it sits right under the header.
-                g.DrawLine(Pens.Black, drawX, rowY - 4, drawX + tableW, rowY - 4);
-                g.DrawString("合計地積", new Font("MS UI Gothic", fontSize, FontStyle.Bold), Brushes.Black, drawX + 15, rowY);
-                g.DrawString(table.TotalAreaText + " ㎡", new Font("MS UI Gothic", fontSize, FontStyle.Bold), Brushes.Red, drawX + 205, rowY);
+                    g.DrawLine(Pens.Black, drawX, drawY + 24, drawX + tableW, drawY + 24);
+                    g.DrawString("地番 / 番号", font, Brushes.Black, drawX + 10, drawY + 30);
+                    g.DrawString("底辺(m)", font, Brushes.Black, drawX + 95, drawY + 30);
+                    g.DrawString("高さ(m)", font, Brushes.Black, drawX + 155, drawY + 30);
+                    g.DrawString("面積(㎡)", font, Brushes.Black, drawX + 215, drawY + 30);
+
+                    g.DrawLine(Pens.Black, drawX, drawY + 46, drawX + tableW, drawY + 46);
+
+                    float rowY = drawY + 52;
+                    // Each row must have at least four entries, since indexes 0 to 3 are read; Height
+                    // is not derived from the row count, so many rows can run past the border.
+                    foreach (var r in table.Rows)
+                    {
+                        g.DrawString(r[0], font, Brushes.Black, drawX + 15, rowY);
+                        g.DrawString(r[1], font, Brushes.Black, drawX + 95, rowY);
+                        g.DrawString(r[2], font, Brushes.Black, drawX + 155, rowY);
+                        g.DrawString(r[3], font, Brushes.Black, drawX + 215, rowY);
+                        rowY += 24f;
+                    }
+
+                    // The total is written just below the rule that closes the last row; with no rows
+                    // it sits right under the header.
+                    g.DrawLine(Pens.Black, drawX, rowY - 4, drawX + tableW, rowY - 4);
+                    g.DrawString("合計地積", boldFont, Brushes.Black, drawX + 15, rowY);
+                    g.DrawString(table.TotalAreaText + " ㎡", boldFont, Brushes.Red, drawX + 205, rowY);
+                }
                 return;
             }
         }
