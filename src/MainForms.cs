@@ -659,9 +659,7 @@ namespace かんたん地積測量図ver1_08
                         GraphicsState selState = g.Save();
                         g.TranslateTransform((float)cText.Pos.X, (float)cText.Pos.Y);
                         g.RotateTransform((float)cText.Angle);
-                        // The Font made here is not used inside the block; the outline comes from
-                        // the stored HitWidth and HitHeight.
-                        using (Font f = new Font("MS UI Gothic", actualFontSize, style))
+                        // The outline comes from the stored HitWidth and HitHeight.
                         using (Pen dashPen = new Pen(Color.Orange, 1.2f) { DashStyle = DashStyle.Dash })
                         {
                             g.DrawRectangle(dashPen,
